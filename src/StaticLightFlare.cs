@@ -99,8 +99,8 @@ public class StaticLightFlare : MonoBehaviour
 					//===
 
 					float _maxChannel = Mathf.Max(_colour.r, Mathf.Max(_colour.g, _colour.b));
-					// Moves each channel 60% toward the brightest; e.g. (1, 0.5, 0) becomes (1,
-					// 0.8, 0.6).
+					// Moves each channel 40% toward the brightest; e.g. (1, 0.5, 0) becomes (1,
+					// 0.7, 0.4).
 					const float _shegForce = 0.6f;
 					_colour.r = _maxChannel - (_maxChannel - _colour.r) * _shegForce;
 					_colour.g = _maxChannel - (_maxChannel - _colour.g) * _shegForce;

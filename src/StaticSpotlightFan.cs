@@ -116,7 +116,7 @@ public class StaticSpotlightFan : MonoBehaviour
 						//===
 
 						float _maxChannel = Mathf.Max(_colour.r, Mathf.Max(_colour.g, _colour.b));
-						// Moves each channel 60% toward the brightest channel.
+						// Moves each channel 40% toward the brightest channel.
 						const float _shegForce = 0.6f;
 						_colour.r = _maxChannel - (_maxChannel - _colour.r) * _shegForce;
 						_colour.g = _maxChannel - (_maxChannel - _colour.g) * _shegForce;

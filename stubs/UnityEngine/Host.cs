@@ -325,7 +325,8 @@ namespace UnityEngine
 			{
 				foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (method.Name == _methodName && method.GetParameters().Length <= 1)
+					// A message takes at most one argument; OnRenderImage takes its source and destination.
+					if (method.Name == _methodName && method.GetParameters().Length <= ((_methodName == "OnRenderImage") ? 2 : 1))
 					{
 						found = method;
 						break;

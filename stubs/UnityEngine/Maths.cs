@@ -74,6 +74,23 @@ namespace UnityEngine
 		{
 			return (_max > _min) ? s_random.Next(_min, _max) : _min;
 		}
+
+		/// <summary>
+		/// A point picked evenly inside the sphere of radius 1.
+		/// </summary>
+		public static Vector3 insideUnitSphere
+		{
+			get
+			{
+				Vector3 point;
+				do
+				{
+					point = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
+				}
+				while (point.sqrMagnitude > 1f);
+				return point;
+			}
+		}
 	}
 
 	public struct Color
