@@ -45,6 +45,9 @@ public class AIGrapplePoint : MonoBehaviour
 
 	public void EnsurePerDifficultyData()
 	{
+		// Filling the forward data calls back here and builds the reversed data before the forward
+		// data is made, so the reversed data is built again after it.
+		bool reversedMissing = m_perDifficultyDataReversed == null || m_perDifficultyDataReversed.Length != 4;
 		if (m_perDifficultyData == null ||
 			m_perDifficultyData.Length != 4)
 		{
@@ -56,8 +59,7 @@ public class AIGrapplePoint : MonoBehaviour
 			}
 		}
 
-		if (m_perDifficultyDataReversed == null ||
-			m_perDifficultyDataReversed.Length != 4)
+		if (reversedMissing)
 		{
 			m_perDifficultyDataReversed = new Data[4];
 			for (int i = 0; i < 4; ++i)

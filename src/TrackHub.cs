@@ -494,8 +494,8 @@ public class TrackHub : IndexedMonoBehaviour<TrackHub>
 			// V is the distance from the matching inner vertex divided by 5, rounded so the
 			// texture ends on a whole repeat. For example, 12 units gives 2.4, which rounds to V
 			// 2. This reads the inner vertex already written to o_vertices, so it depends on the
-			// first loop having filled that array.
-			float v = Mathf.Round(((outerVertex - o_vertices[i - TrackUtils.C_subdivisionsWidth - 1]).magnitude) * 0.2f);
+			// first loop having filled that array; it is measured locally, like outerVertex.
+			float v = Mathf.Round(((outerVertex - (_applyTransform ? transform.InverseTransformPoint(o_vertices[i - TrackUtils.C_subdivisionsWidth - 1]) : o_vertices[i - TrackUtils.C_subdivisionsWidth - 1])).magnitude) * 0.2f);
 
 			if (o_vertices != null)
 				o_vertices[i] = _applyTransform ? transform.TransformPoint(outerVertex) : outerVertex;
