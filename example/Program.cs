@@ -49,5 +49,6 @@ public static class Program
 		body.SendMessage("OnBecameVisible");
 
 		GraphicsScene.Run();
+		TrackScene.Run();
 	}
 }

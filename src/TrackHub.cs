@@ -433,6 +433,7 @@ public class TrackHub : IndexedMonoBehaviour<TrackHub>
 		Vector2 maxXZ = new Vector2(float.MinValue, float.MinValue);
 
 		float[] distribution = CrossSectionDistribution();
+		Vector3[] innerVertices = new Vector3[TrackUtils.C_subdivisionsWidth + 1];
 		for (int j = 0; j < TrackUtils.C_subdivisionsWidth + 1; ++j) {
 
 			#region Inner vertex
@@ -458,6 +459,7 @@ public class TrackHub : IndexedMonoBehaviour<TrackHub>
 			}
 
 			Vector3 innerVertex = nodePos + widthProp * width * nodeRight + Vector3.up * height;
+			innerVertices[j] = innerVertex;
 			minXZ = Vector2.Min(minXZ, new Vector2(innerVertex.x, innerVertex.z));
 			maxXZ = Vector2.Max(maxXZ, new Vector2(innerVertex.x, innerVertex.z));
 			if (o_vertices != null)
@@ -493,9 +495,8 @@ public class TrackHub : IndexedMonoBehaviour<TrackHub>
 
 			// V is the distance from the matching inner vertex divided by 5, rounded so the
 			// texture ends on a whole repeat. For example, 12 units gives 2.4, which rounds to V
-			// 2. This reads the inner vertex already written to o_vertices, so it depends on the
-			// first loop having filled that array.
-			float v = Mathf.Round(((outerVertex - o_vertices[i - TrackUtils.C_subdivisionsWidth - 1]).magnitude) * 0.2f);
+			// 2. Both vertices are in local space, whether or not the output is transformed.
+			float v = Mathf.Round(((outerVertex - innerVertices[j]).magnitude) * 0.2f);
 
 			if (o_vertices != null)
 				o_vertices[i] = _applyTransform ? transform.TransformPoint(outerVertex) : outerVertex;
