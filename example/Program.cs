@@ -47,5 +47,7 @@ public static class Program
 		body.transform.parent = car.transform;
 		body.AddComponent<SendVisibilityUpwards>();
 		body.SendMessage("OnBecameVisible");
+
+		PurchasesScene.Run();
 	}
 }
