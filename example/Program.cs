@@ -50,5 +50,6 @@ public static class Program
 
 		GraphicsScene.Run();
 		TrackScene.Run();
+		PurchasesScene.Run();
 	}
 }
