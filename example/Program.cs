@@ -51,5 +51,6 @@ public static class Program
 		GraphicsScene.Run();
 		TrackScene.Run();
 		PurchasesScene.Run();
+		CloudScene.Run();
 	}
 }

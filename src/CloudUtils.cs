@@ -145,7 +145,7 @@ public static class CloudUtils
 				}
 			}
 
-			return GPCloudStore.addFile(_fileName);
+			return GPCloudStore.addFile(_fileName) && GPCloudStore.CopyFileToCloud(srcPath, _fileName);
 		}
 	}
 

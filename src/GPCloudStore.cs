@@ -367,6 +367,8 @@ public static class GPCloudStore
 			{
 				s_keys.Add(nextFile, nextKey);
 				s_filesToDownload.Add(nextFile);
+				if (documentStoreUpdatedEvent != null)
+					documentStoreUpdatedEvent(nextFile, false);
 			}
 			else
 			{
@@ -473,6 +475,8 @@ public static class GPCloudStore
 
 		// File is available
 		s_files[fileName] = true;
+		if (documentStoreUpdatedEvent != null)
+			documentStoreUpdatedEvent(fileName, true);
 	}
 
 	private static string NameFromCloudKey(int _cloudKey)
