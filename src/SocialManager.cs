@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 ////////////////////////////////////////////
@@ -326,8 +327,8 @@ public class SocialManager : MonoBehaviour
         {
             CancelCallbacks();
 
-            // The cache is saved and the player data cleared only once per startup, because
-            // m_saveCache is set again only in DoStartup.
+            // The cache is saved and the player data cleared only once per startup or resume, when
+            // m_saveCache is set again.
             if(m_saveCache)
             {
                 SaveUpdateCache();
@@ -380,6 +381,10 @@ public class SocialManager : MonoBehaviour
         }
         else
         {
+            LoadUpdateCache();
+            m_saveCache = true;
+            FlushUpdates();
+
             // Wait until the app has restored
             yield return null;
 
@@ -816,7 +821,7 @@ public class SocialManager : MonoBehaviour
     private void FlushRetrieveScores()
     {
         // Score lists are fetched one at a time in FIFO order. Requests made before sign-in stay
-        // queued until some later completed request calls this again.
+        // queued until sign-in succeeds.
         if(m_authenticationDone && m_currentRetrieveScores == null && IsPlayerAuthenticated && m_retrieveScoresQueue.Count > 0)
         {
             RetrieveScoresData data = m_retrieveScoresQueue.Dequeue();
@@ -869,10 +874,11 @@ public class SocialManager : MonoBehaviour
 
         Debug.Log(string.Format("Social: Failed achievement update ({0})", m_currentAchievementUpdate.AchievementID));
 
+        AddFailedAchievementUpdate(m_currentAchievementUpdate);
         m_isUpdatingAchievement = false;
         m_currentAchievementUpdate = new AchievementUpdate();
-        // Passing false moves on to the remaining pending updates without retrying the failed set.
-        // The update that failed is not added back to any set here.
+        // Passing false moves on to the remaining pending updates without retrying the failed set,
+        // where the update that failed waits for a later flush.
         FlushAchievements(false);
     }
 
@@ -908,10 +914,11 @@ public class SocialManager : MonoBehaviour
 
         Debug.Log(string.Format("Social: Failed leaderboard update ({0})", m_currentLeaderboardUpdate.LeaderboardID));
 
+        AddFailedLeaderboardUpdate(m_currentLeaderboardUpdate);
         m_isUpdatingLeaderboard = false;
         m_currentLeaderboardUpdate = new LeaderboardUpdate();
         // As with achievements, false keeps one failure from at once starting another failed
-        // retry, and the failed update is not kept.
+        // retry, and the failed update is kept for a later flush.
         FlushLeaderboards(false);
     }
 
@@ -993,6 +1000,7 @@ public class SocialManager : MonoBehaviour
             // would wait for a later flush.
             FlushAchievements(true);
             FlushLeaderboards(true);
+            FlushRetrieveScores();
         }
 
         m_isAuthenticating = false;
@@ -1034,11 +1042,13 @@ public class SocialManager : MonoBehaviour
     private void OnRevealAchievementFailed(string _achievementId, string _error)
     {
         Debug.Log("OnRevealAchievementFailed. achievementId: " + _achievementId + ", error: " + _error, this);
+        OnAchievementUpdateFailed();
     }
 
     private void OnRevealAchievementSucceeded(string _achievementId)
     {
         Debug.Log("OnRevealAchievementSucceeded: " + _achievementId, this);
+        OnAchievementUpdated(_achievementId);
     }
 
     private void OnSubmitScoreFailed(string _leaderboardId, string _error)
@@ -1089,8 +1099,8 @@ public class SocialManager : MonoBehaviour
             m_isUpdatingAchievement = true;
             m_currentAchievementUpdate = _achievementUpdate;
 
-            // Only a full unlock is sent to the service. A value between 0 and 100 logs a warning,
-            // and 0 sends nothing, yet both still mark an update as in flight and return true.
+            // A full unlock is sent to the service and 0 reveals the achievement. A value between 0
+            // and 100 logs a warning and is not sent, so nothing is left in flight.
             if(_achievementUpdate.PercentCompleted >= 100.0f)
             {
                 PlayGameServices.unlockAchievement(_achievementUpdate.AchievementID, true);
@@ -1098,6 +1108,12 @@ public class SocialManager : MonoBehaviour
             else if(_achievementUpdate.PercentCompleted > 0.0f)
             {
                 Debug.LogWarning("Unsupported achievement type", this);
+                m_isUpdatingAchievement = false;
+                return false;
+            }
+            else
+            {
+                PlayGameServices.revealAchievement(_achievementUpdate.AchievementID);
             }
 
             // Returning true stops the flush loop so that only one achievement update is in flight
@@ -1125,10 +1141,10 @@ public class SocialManager : MonoBehaviour
 
     private void RetrieveScoresInternal(RetrieveScoresData _data)
     {
-        PlayGameServices.loadScoresForLeaderboard(_data.m_leaderboardInfo.ID, GPGLeaderboardTimeScope.AllTime, false, false);
-        // The current request is set only after the load call. A success or failure callback
-        // raised during that call would find no request and be ignored.
+        // The current request is set before the load call, so a success or failure callback
+        // raised during that call finds it.
         m_currentRetrieveScores = _data;
+        PlayGameServices.loadScoresForLeaderboard(_data.m_leaderboardInfo.ID, GPGLeaderboardTimeScope.AllTime, false, false);
     }
 
     private void AddAchievementUpdate(AchievementUpdate _achievementUpdate)
@@ -1214,17 +1230,17 @@ public class SocialManager : MonoBehaviour
 
     /// <summary>
     /// A request still waiting when the app is paused or closed is ended through the failure path,
-    /// so the in-flight flags are cleared before shutdown continues.
+    /// which sends the next pending one, so each is ended until the in-flight flags stay cleared.
     /// </summary>
     private void CancelCallbacks()
     {
-        if(m_isUpdatingAchievement)
+        while(m_isUpdatingAchievement)
         {
             Debug.Log("Social: Cancelling achievement callback");
             OnUnlockAchievementFailed("Unknown", "Cancelled");
         }
 
-        if(m_isUpdatingLeaderboard)
+        while(m_isUpdatingLeaderboard)
         {
             Debug.Log("Social: Cancelling leaderboard callback");
             OnSubmitScoreFailed("Unknown", "Cancelled");
@@ -1315,11 +1331,123 @@ public class SocialManager : MonoBehaviour
         return Application.persistentDataPath + "/" + c_updateCacheFilename;
     }
 
+    /// <summary>
+    /// Queues the updates saved in the cache; a missing, old-version or damaged cache loads nothing.
+    /// </summary>
     private void LoadUpdateCache()
     {
+        string path = GetUpdateCachePath();
+        List<AchievementUpdate> achievementUpdates = new List<AchievementUpdate>();
+        List<LeaderboardUpdate> leaderboardUpdates = new List<LeaderboardUpdate>();
+        bool loaded = false;
+
+        if(!File.Exists(path))
+        {
+            return;
+        }
+
+        try
+        {
+            using(FileStream stream = File.OpenRead(path))
+            using(ReadSerialiser serialiser = new ReadSerialiser(stream))
+            {
+                loaded = ReadUpdateCache(serialiser, achievementUpdates, leaderboardUpdates);
+            }
+        }
+        catch(System.Exception e)
+        {
+            Debug.LogWarning(e.ToString(), this);
+        }
+
+        if(!loaded)
+        {
+            Debug.Log("Social: Update cache ignored");
+            return;
+        }
+
+        achievementUpdates.ForEach(AddAchievementUpdate);
+        leaderboardUpdates.ForEach(AddLeaderboardUpdate);
     }
 
+    private bool ReadUpdateCache(ReadSerialiser _serialiser, List<AchievementUpdate> o_achievementUpdates, List<LeaderboardUpdate> o_leaderboardUpdates)
+    {
+        int version = 0;
+        CacheHeader header = new CacheHeader();
+        _serialiser.Serialise(ref version);
+
+        if(version != c_cacheVersion || !header.Serialise(_serialiser))
+        {
+            return false;
+        }
+
+        for(int i = 0; i < header.NumAchievementUpdates; ++i)
+        {
+            AchievementUpdate achievementUpdate = new AchievementUpdate();
+
+            if(!achievementUpdate.Serialise(_serialiser))
+            {
+                return false;
+            }
+
+            o_achievementUpdates.Add(achievementUpdate);
+        }
+
+        for(int i = 0; i < header.NumLeaderboardUpdates; ++i)
+        {
+            LeaderboardUpdate leaderboardUpdate = new LeaderboardUpdate();
+
+            if(!leaderboardUpdate.Serialise(_serialiser))
+            {
+                return false;
+            }
+
+            o_leaderboardUpdates.Add(leaderboardUpdate);
+        }
+
+        return _serialiser.EndOfSerialise();
+    }
+
+    /// <summary>
+    /// Saves the pending and failed updates of every player.
+    /// </summary>
     private void SaveUpdateCache()
     {
+        List<AchievementUpdate> achievementUpdates = new List<AchievementUpdate>();
+        List<LeaderboardUpdate> leaderboardUpdates = new List<LeaderboardUpdate>();
+
+        foreach(PlayerData playerData in m_playerData.Values)
+        {
+            achievementUpdates.AddRange(playerData.m_pendingAchievements.Values);
+            achievementUpdates.AddRange(playerData.m_failedAchievements.Values);
+            leaderboardUpdates.AddRange(playerData.m_pendingLeaderboards.Values);
+            leaderboardUpdates.AddRange(playerData.m_failedLeaderboards.Values);
+        }
+
+        try
+        {
+            using(FileStream stream = File.Create(GetUpdateCachePath()))
+            using(WriteSerialiser serialiser = new WriteSerialiser(stream))
+            {
+                int version = c_cacheVersion;
+                serialiser.Serialise(ref version);
+                new CacheHeader(achievementUpdates.Count, leaderboardUpdates.Count).Serialise(serialiser);
+
+                foreach(AchievementUpdate achievementUpdate in achievementUpdates)
+                {
+                    achievementUpdate.Serialise(serialiser);
+                }
+
+                foreach(LeaderboardUpdate leaderboardUpdate in leaderboardUpdates)
+                {
+                    leaderboardUpdate.Serialise(serialiser);
+                }
+
+                serialiser.EndOfSerialise();
+            }
+        }
+        catch(System.Exception e)
+        {
+            Debug.LogError(e.ToString(), this);
+        }
     }
 }

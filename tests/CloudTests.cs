@@ -34,15 +34,14 @@ public class CloudTests : HostTest
 	}
 
 	/// <summary>
-	/// The RaceControl object with Settings, and the cloud store started as SocialManager starts it.
+	/// The RaceControl object with Settings, and SocialManager, which starts the cloud store.
 	/// </summary>
 	private static void StartGame()
 	{
 		GameObject raceControl = new GameObject("RaceControl");
 		raceControl.tag = "RaceControl";
 		raceControl.AddComponent<Settings>();
-		GPCloudStore.Startup();
-		PlayGameServices.init("client-id", true, true, true);
+		raceControl.AddComponent<SocialManager>();
 	}
 
 	private static Dictionary<string, int> LUT(string _json)

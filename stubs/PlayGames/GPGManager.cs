@@ -20,6 +20,20 @@ public class GPGManager : MonoBehaviour
 	public static event Action<string> deleteCloudDataForKeyFailedEvent;
 	public static event Action<string> deleteCloudDataForKeySucceededEvent;
 
+	public static event Action<string, string> unlockAchievementFailedEvent;
+	public static event Action<string, bool> unlockAchievementSucceededEvent;
+	public static event Action<string, string> revealAchievementFailedEvent;
+	public static event Action<string> revealAchievementSucceededEvent;
+	public static event Action<string, string> submitScoreFailedEvent;
+	public static event Action<string, Dictionary<string, object>> submitScoreSucceededEvent;
+	public static event Action<string, string> loadScoresFailedEvent;
+	public static event Action<List<GPGScore>> loadScoresSucceededEvent;
+
+	/// <summary>
+	/// Test use only: answers run during the call, as a plugin answering at once would.
+	/// </summary>
+	internal static bool s_answerDuringCallForTests;
+
 	private static GPGManager s_instance;
 
 	private readonly List<KeyValuePair<float, Action>> m_answers = new List<KeyValuePair<float, Action>>();
@@ -29,11 +43,18 @@ public class GPGManager : MonoBehaviour
 	/// </summary>
 	internal GPGPlayerInfo m_player;
 
+	/// <summary>
+	/// Where the achievement and welcome-back toasts show.
+	/// </summary>
+	internal string m_achievementToast = "Top, 0";
+	internal string m_welcomeBackToast = "Top, 0";
+
 	static GPGManager()
 	{
 		// A new process starts with no listeners.
 		Host.Restarted += () =>
 		{
+			s_answerDuringCallForTests = false;
 			foreach (FieldInfo field in typeof(GPGManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
 			{
 				if (typeof(Delegate).IsAssignableFrom(field.FieldType))
@@ -63,6 +84,11 @@ public class GPGManager : MonoBehaviour
 	/// </summary>
 	internal static void Answer(Action _answer)
 	{
+		if (s_answerDuringCallForTests)
+		{
+			_answer();
+			return;
+		}
 		Instance.m_answers.Add(new KeyValuePair<float, Action>(Time.time, _answer));
 	}
 
