@@ -39,7 +39,7 @@ public static class CloudScene
 	}
 
 	/// <summary>
-	/// Settings on the RaceControl object, and the cloud store started as SocialManager starts it.
+	/// Settings on the RaceControl object, and SocialManager, which starts the cloud store.
 	/// </summary>
 	private static Settings StartGame()
 	{
@@ -50,8 +50,7 @@ public static class CloudScene
 			raceControl.tag = "RaceControl";
 		}
 		Settings settings = raceControl.AddComponent<Settings>();
-		GPCloudStore.Startup();
-		PlayGameServices.init("client-id", true, true, true);
+		raceControl.AddComponent<SocialManager>();
 		return settings;
 	}
 

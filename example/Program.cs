@@ -52,5 +52,6 @@ public static class Program
 		TrackScene.Run();
 		PurchasesScene.Run();
 		CloudScene.Run();
+		SocialScene.Run();
 	}
 }
