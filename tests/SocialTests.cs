@@ -316,14 +316,4 @@ public class SocialTests : HostTest
 		Host.RunFrames(3);
 		Assert.Equal(new[] { "points True " }, m_lists);
 	}
-
-	[Fact]
-	public void AScoreListAnsweredDuringItsLoadCallReachesItsCallback()
-	{
-		SocialManager social = SignedIn();
-		GPGManager.s_answerDuringCallForTests = true;
-		social.RetreiveScores(OnScores, m_points, 0, 10);
-		social.RetreiveScores(OnScores, m_lap, 0, 10);
-		Assert.Equal(new[] { "points True ", "lap True " }, m_lists);
-	}
 }

@@ -29,11 +29,6 @@ public class GPGManager : MonoBehaviour
 	public static event Action<string, string> loadScoresFailedEvent;
 	public static event Action<List<GPGScore>> loadScoresSucceededEvent;
 
-	/// <summary>
-	/// Test use only: answers run during the call, as a plugin answering at once would.
-	/// </summary>
-	internal static bool s_answerDuringCallForTests;
-
 	private static GPGManager s_instance;
 
 	private readonly List<KeyValuePair<float, Action>> m_answers = new List<KeyValuePair<float, Action>>();
@@ -54,7 +49,6 @@ public class GPGManager : MonoBehaviour
 		// A new process starts with no listeners.
 		Host.Restarted += () =>
 		{
-			s_answerDuringCallForTests = false;
 			foreach (FieldInfo field in typeof(GPGManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
 			{
 				if (typeof(Delegate).IsAssignableFrom(field.FieldType))
@@ -84,11 +78,6 @@ public class GPGManager : MonoBehaviour
 	/// </summary>
 	internal static void Answer(Action _answer)
 	{
-		if (s_answerDuringCallForTests)
-		{
-			_answer();
-			return;
-		}
 		Instance.m_answers.Add(new KeyValuePair<float, Action>(Time.time, _answer));
 	}
 
