@@ -53,5 +53,6 @@ public static class Program
 		PurchasesScene.Run();
 		CloudScene.Run();
 		SocialScene.Run();
+		MatchesScene.Run();
 	}
 }
