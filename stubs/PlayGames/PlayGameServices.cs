@@ -155,11 +155,7 @@ public static class PlayGameServices
 				return;
 			}
 
-			if (!ServerScores.ContainsKey(_leaderboardId))
-			{
-				ServerScores[_leaderboardId] = new Dictionary<string, long>();
-			}
-			Dictionary<string, long> scores = ServerScores[_leaderboardId];
+			Dictionary<string, long> scores = Entry(ServerScores, _leaderboardId);
 			string playerId = GPGManager.Instance.m_player.playerId;
 			bool newBest = !scores.ContainsKey(playerId) || Compare(_leaderboardId, _score, scores[playerId]) < 0;
 			if (newBest)
@@ -291,12 +287,19 @@ public static class PlayGameServices
 	/// </summary>
 	private static Dictionary<TKey, TValue> PlayerData<TKey, TValue>(Dictionary<string, Dictionary<TKey, TValue>> _server)
 	{
-		string playerId = GPGManager.Instance.m_player.playerId;
-		if (!_server.ContainsKey(playerId))
+		return Entry(_server, GPGManager.Instance.m_player.playerId);
+	}
+
+	/// <summary>
+	/// The servers' part under the id, made on first use.
+	/// </summary>
+	private static Dictionary<TKey, TValue> Entry<TKey, TValue>(Dictionary<string, Dictionary<TKey, TValue>> _server, string _id)
+	{
+		if (!_server.ContainsKey(_id))
 		{
-			_server[playerId] = new Dictionary<TKey, TValue>();
+			_server[_id] = new Dictionary<TKey, TValue>();
 		}
-		return _server[playerId];
+		return _server[_id];
 	}
 
 	/// <summary>

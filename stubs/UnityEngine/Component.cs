@@ -45,11 +45,6 @@ namespace UnityEngine
 			m_gameObject.SendMessage(_methodName, _value, _options);
 		}
 
-		public void SendMessage(string _methodName, object _value)
-		{
-			m_gameObject.SendMessage(_methodName, _value);
-		}
-
 		/// <summary>
 		/// Sends to this object, then to each parent in turn.
 		/// </summary>

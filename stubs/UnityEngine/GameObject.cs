@@ -118,11 +118,6 @@ namespace UnityEngine
 			SendMessage(_methodName, _value, SendMessageOptions.RequireReceiver);
 		}
 
-		public void SendMessage(string _methodName, SendMessageOptions _options)
-		{
-			SendMessage(_methodName, null, _options);
-		}
-
 		/// <summary>
 		/// Calls the method on every MonoBehaviour of an active object; RequireReceiver logs an
 		/// error when none has it.

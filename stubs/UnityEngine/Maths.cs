@@ -11,20 +11,16 @@ namespace UnityEngine
 		public static float Cos(float _f) { return (float)System.Math.Cos(_f); }
 		public static float Tan(float _f) { return (float)System.Math.Tan(_f); }
 		public static float Asin(float _f) { return (float)System.Math.Asin(_f); }
-		public static float Acos(float _f) { return (float)System.Math.Acos(_f); }
 		public static float Atan2(float _y, float _x) { return (float)System.Math.Atan2(_y, _x); }
 		public static float Sqrt(float _f) { return (float)System.Math.Sqrt(_f); }
 		public static float Abs(float _f) { return System.Math.Abs(_f); }
-		public static int Abs(int _value) { return System.Math.Abs(_value); }
 		public static float Min(float _a, float _b) { return (_a < _b) ? _a : _b; }
 		public static int Min(int _a, int _b) { return (_a < _b) ? _a : _b; }
 		public static float Max(float _a, float _b) { return (_a > _b) ? _a : _b; }
-		public static int Max(int _a, int _b) { return (_a > _b) ? _a : _b; }
 		public static float Round(float _f) { return (float)System.Math.Round(_f); }
 		public static float Floor(float _f) { return (float)System.Math.Floor(_f); }
 		public static int FloorToInt(float _f) { return (int)System.Math.Floor(_f); }
 		public static int RoundToInt(float _f) { return (int)System.Math.Round(_f); }
-		public static float Sign(float _f) { return (_f >= 0f) ? 1f : -1f; }
 
 		public static float Clamp(float _value, float _min, float _max)
 		{
@@ -68,11 +64,6 @@ namespace UnityEngine
 		public static float Range(float _min, float _max)
 		{
 			return _min + (float)s_random.NextDouble() * (_max - _min);
-		}
-
-		public static int Range(int _min, int _max)
-		{
-			return (_max > _min) ? s_random.Next(_min, _max) : _min;
 		}
 
 		/// <summary>

@@ -53,11 +53,6 @@ namespace UnityEngine
 			return !(_lhs == _rhs);
 		}
 
-		public static implicit operator bool(Object _object)
-		{
-			return _object != null;
-		}
-
 		public static void Destroy(Object _object)
 		{
 			if (_object == null)

@@ -5,7 +5,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
 
 		/// <summary>
 		/// The Rigidbody on this object or the nearest parent that has one.

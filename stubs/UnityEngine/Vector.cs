@@ -13,7 +13,6 @@ namespace UnityEngine
 		}
 
 		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-		public static Vector2 one { get { return new Vector2(1f, 1f); } }
 
 		public float magnitude { get { return Mathf.Sqrt(x * x + y * y); } }
 
@@ -59,13 +58,6 @@ namespace UnityEngine
 			x = _x;
 			y = _y;
 			z = _z;
-		}
-
-		public Vector3(float _x, float _y)
-		{
-			x = _x;
-			y = _y;
-			z = 0f;
 		}
 
 		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
