@@ -292,7 +292,7 @@ namespace UnityEngine
 		/// </summary>
 		internal static bool CallMessage(MonoBehaviour _behaviour, string _methodName, object _value, bool _hasValue)
 		{
-			MethodInfo method = FindMethod(_behaviour.GetType(), _methodName);
+			MethodInfo method = FindMethod(_behaviour.GetType(), _methodName, 1);
 			if (method == null)
 			{
 				return false;
@@ -313,9 +313,13 @@ namespace UnityEngine
 			return true;
 		}
 
-		private static MethodInfo FindMethod(System.Type _type, string _methodName)
+		/// <summary>
+		/// The named method taking at most the given number of arguments: one for a message, two for
+		/// OnRenderImage's source and destination.
+		/// </summary>
+		private static MethodInfo FindMethod(System.Type _type, string _methodName, int _maxParameters)
 		{
-			string key = _type.FullName + ":" + _methodName;
+			string key = _type.FullName + ":" + _methodName + ":" + _maxParameters;
 			MethodInfo found;
 			if (s_methods.TryGetValue(key, out found))
 			{
@@ -325,8 +329,7 @@ namespace UnityEngine
 			{
 				foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					// A message takes at most one argument; OnRenderImage takes its source and destination.
-					if (method.Name == _methodName && method.GetParameters().Length <= ((_methodName == "OnRenderImage") ? 2 : 1))
+					if (method.Name == _methodName && method.GetParameters().Length <= _maxParameters)
 					{
 						found = method;
 						break;
@@ -397,7 +400,7 @@ namespace UnityEngine
 				foreach (Component component in camera.gameObject.m_components)
 				{
 					MonoBehaviour behaviour = component as MonoBehaviour;
-					if (IsRunning(behaviour) && FindMethod(behaviour.GetType(), "OnRenderImage") != null)
+					if (IsRunning(behaviour) && FindMethod(behaviour.GetType(), "OnRenderImage", 2) != null)
 					{
 						effects.Add(behaviour);
 					}
@@ -407,7 +410,7 @@ namespace UnityEngine
 				for (int i = 0; i < effects.Count; ++i)
 				{
 					RenderTexture destination = (i == effects.Count - 1) ? null : new RenderTexture(Screen.width, Screen.height, 24);
-					MethodInfo method = FindMethod(effects[i].GetType(), "OnRenderImage");
+					MethodInfo method = FindMethod(effects[i].GetType(), "OnRenderImage", 2);
 					try
 					{
 						method.Invoke(effects[i], new object[] { source, destination });
