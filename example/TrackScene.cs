@@ -9,9 +9,9 @@ public static class TrackScene
 	public static void Run()
 	{
 		Console.WriteLine("== Track junction");
-		TrackSpline approach = Spline("Approach", Node(-40f, 30f, 0f), Node(0f, 30f, 0f), Node(30f, 30f, 10f));
-		TrackSpline ramp = Spline("Ramp", Node(40f, -40f, 90f), Node(40f, 20f, 90f));
-		TrackSpline exit = Spline("Exit", Node(50f, 36f, 20f), Node(80f, 40f, 0f), Node(100f, 60f, 90f), Node(100f, 100f, 90f));
+		TrackSpline approach = Spline("Approach", Node(-40f, 30f, 90f), Node(0f, 30f, 90f), Node(30f, 30f, 80f));
+		TrackSpline ramp = Spline("Ramp", Node(40f, -40f, 0f), Node(40f, 20f, 0f));
+		TrackSpline exit = Spline("Exit", Node(50f, 36f, 70f), Node(80f, 40f, 90f), Node(100f, 60f, 0f), Node(100f, 100f, 0f));
 		TrackHub hub = LoadHub(new Vector3(40f, 0f, 30f), 30f, new[] { approach, ramp }, new[] { exit });
 		Host.Frame();
 
@@ -29,6 +29,18 @@ public static class TrackScene
 			((MeshCollider)hub.TrackCollider).sharedMesh.vertexCount);
 		Console.WriteLine("  surround: {0} vertices, {1} indices, on layer {2}", surround.vertexCount, surround.triangles.Length,
 			hub.SurroundCollider.gameObject.layer);
+		int facingUp = 0;
+		for (int i = 0; i < road.triangles.Length; i += 3)
+		{
+			Vector3 a = road.vertices[road.triangles[i]];
+			facingUp += Vector3.Cross(road.vertices[road.triangles[i + 1]] - a, road.vertices[road.triangles[i + 2]] - a).y > 0f ? 1 : 0;
+		}
+		Console.WriteLine("  road triangles facing up: {0} of {1}", facingUp, road.triangles.Length / 3);
+		// A batcher's call: world vertices, and the same lightmap UVs as the hub's own mesh.
+		Vector3[] batched = new Vector3[road.vertexCount];
+		Vector2[] batchedUV2 = new Vector2[road.vertexCount];
+		hub.AppendGeometry(true, 0, 0, batched, new Vector2[road.vertexCount], batchedUV2, new int[road.triangles.Length]);
+		Console.WriteLine("  batched: first vertex {0}, uv2 {1} (the hub's own mesh: {2})", batched[0], batchedUV2[0], road.uv2[0]);
 		Vector3 query = new Vector3(44f, 0f, 22f);
 		float t;
 		int sector;

@@ -3,12 +3,13 @@ using UnityEngine;
 public static class MathUtils
 {
 	/// <summary>
-	/// The unit direction on XZ at the angle (degrees) from +X toward +Z.
+	/// The unit direction on XZ at the angle (degrees) from +Z toward +X, the way Unity's yaw turns
+	/// (clockwise seen from above): Quaternion.Euler(0, angle, 0) * Vector3.forward.
 	/// </summary>
 	public static Vector3 DirectionOnXZ(float _degrees)
 	{
 		float radians = _degrees * Mathf.Deg2Rad;
-		return new Vector3(Mathf.Cos(radians), 0f, Mathf.Sin(radians));
+		return new Vector3(Mathf.Sin(radians), 0f, Mathf.Cos(radians));
 	}
 
 	/// <summary>
@@ -16,7 +17,7 @@ public static class MathUtils
 	/// </summary>
 	public static float AngleOnXZ(Vector3 _v)
 	{
-		float angle = Mathf.Repeat(Mathf.Atan2(_v.z, _v.x) * Mathf.Rad2Deg, 360f);
+		float angle = Mathf.Repeat(Mathf.Atan2(_v.x, _v.z) * Mathf.Rad2Deg, 360f);
 		return (angle < 360f) ? angle : 0f;
 	}
 

@@ -1028,7 +1028,8 @@ public class TrackHub : IndexedMonoBehaviour<TrackHub>
 
 		if (o_uv2 != null)
 		for (int i = initialVertexOffset; i < initialVertexOffset + finalVertexOffset; ++i) {
-			Vector2 uv2 = new Vector2(o_vertices[i].x, o_vertices[i].z);
+			Vector3 localVertex = _applyTransform ? transform.InverseTransformPoint(o_vertices[i]) : o_vertices[i];
+			Vector2 uv2 = new Vector2(localVertex.x, localVertex.z);
 			o_uv2[i] = Vector2.Scale(uv2, invRangeXZ) + offsetUV;
 			o_uv2[i].x = Mathf.Clamp01(o_uv2[i].x);
 			o_uv2[i].y = Mathf.Clamp01(o_uv2[i].y);

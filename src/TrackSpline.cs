@@ -93,7 +93,7 @@ public class TrackSpline : MonoBehaviour
 
 	/// <summary>
 	/// The turn rate on XZ at t, in degrees per unit of t: positive where the road bends left (its
-	/// heading, as MathUtils.AngleOnXZ measures it, rising), negative to the right.
+	/// heading, as MathUtils.AngleOnXZ measures it, falling), negative to the right.
 	/// </summary>
 	public float CurveAtT(float _t)
 	{
@@ -104,7 +104,7 @@ public class TrackSpline : MonoBehaviour
 		{
 			return 0f;
 		}
-		float turn = Mathf.DeltaAngle(MathUtils.AngleOnXZ(TangentAtT(startT)), MathUtils.AngleOnXZ(TangentAtT(endT)));
+		float turn = Mathf.DeltaAngle(MathUtils.AngleOnXZ(TangentAtT(endT)), MathUtils.AngleOnXZ(TangentAtT(startT)));
 		return turn / (endT - startT);
 	}
 
