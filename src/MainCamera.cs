@@ -43,7 +43,7 @@ public class MainCamera : MonoBehaviour
 
 	protected void OnDestroy()
 	{
-		if (s_camera == this)
+		if (s_camera == camera)
 		{
 			s_camera = null;
 			s_transform = null;

@@ -24,7 +24,7 @@ public class StaticCamera : MainCamera
 				float d = CameraUtils.CalculateDistanceToBounds(bounds, Vector3.up, camera, 1.0f, 1000.0f);
 				transform.position = bounds.center + (Vector3.up * d);
 				transform.LookAt(bounds.center, Vector3.forward);
-				transform.RotateAround(Vector3.up, m_playableArea.transform.eulerAngles.y);
+				transform.RotateAround(Vector3.up, m_playableArea.transform.eulerAngles.y * Mathf.Deg2Rad);
 
 				m_lastAspect = camera.aspect;
 			}

@@ -85,6 +85,12 @@ public class EngineJobsTests : HostTest
 		Assert.Same(main.camera, MainCamera.Get);
 		Assert.Same(main.transform, MainCamera.Transform);
 
+		// A camera's script wakes it as the main one; removing the script alone hands back the tagged one.
+		MainCamera chase = new GameObject("Chase Camera").AddComponent<MainCamera>();
+		Assert.Same(chase.camera, MainCamera.Get);
+		Object.Destroy(chase);
+		Assert.Same(main.camera, MainCamera.Get);
+
 		Object.Destroy(main);
 		Assert.Null(MainCamera.Get);
 	}

@@ -242,12 +242,13 @@ public class GraphicsTests : HostTest
 		area.AddComponent<PlayableArea>();
 		area.transform.position = new Vector3(10f, 0f, 20f);
 		area.transform.localScale = new Vector3(80f, 2f, 40f);
-		area.transform.eulerAngles = new Vector3(0f, 30f, 0f);
+		area.transform.eulerAngles = new Vector3(0f, 75f, 0f);
 		Camera camera = new GameObject("Camera").AddComponent<StaticCamera>().camera;
 
 		Host.Frame();
 
 		AssertNear(new Vector3(0f, -1f, 0f), camera.transform.forward);
+		AssertNear(area.transform.forward, camera.transform.rotation * Vector3.up);
 		AssertNear(new Vector3(10f, 1f + 40f / Mathf.Tan(Mathf.PI / 6f) / 1.5f, 20f), camera.transform.position);
 		Assert.Equal(1f, ViewFill(area.transform, camera), 3);
 

@@ -123,11 +123,12 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Unity 4's form: turns the transform about a world axis through its own position.
+		/// Unity 4's obsolete form: turns the transform about a world axis through its own position,
+		/// by an angle in radians, as the engine's own rotation takes it.
 		/// </summary>
 		public void RotateAround(Vector3 _axis, float _angle)
 		{
-			rotation = Quaternion.AngleAxis(_angle, _axis) * rotation;
+			rotation = Quaternion.AngleAxis(_angle * Mathf.Rad2Deg, _axis) * rotation;
 		}
 
 		internal Transform FindChild(string _name)
