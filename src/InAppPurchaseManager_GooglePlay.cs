@@ -239,8 +239,8 @@ public class InAppPurchaseManager_GooglePlay : InAppPurchaseManager
 
     bool m_billingEnabled = false;
 
-    List<GoogleSkuInfo> m_skus;
-    List<GooglePurchase> m_purchases;
+    List<GoogleSkuInfo> m_skus = new List<GoogleSkuInfo>();
+    List<GooglePurchase> m_purchases = new List<GooglePurchase>();
 
     string m_developerPayload;
 
