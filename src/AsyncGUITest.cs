@@ -45,7 +45,7 @@ public class AsyncGUITest : MonoBehaviour
 	void OnFindMatchSelected()
 	{
 		// Tell the TurnBasedMatchManager to find our match
-		if (m_turnBasedMatchManager.IsSupported)
+		if (m_turnBasedMatchManager != null && m_turnBasedMatchManager.IsSupported)
 		{
 			Debug.Log("Async: Finding match");
 			m_turnBasedMatchManager.FindMatch();

@@ -237,6 +237,7 @@ public abstract class CloudSave : MonoBehaviour
 					catch (System.Exception e)
 					{
 						Debug.LogError(e.ToString());
+						return;
 					}
 				}
 			}

@@ -141,10 +141,11 @@ public static class GPCloudStore
 			return s_files[file];
 		}
 
-		// Otherwise go fetch it
-		DownloadFile(file);
+		// Otherwise go fetch it, if the cloud holds it
+		if (isFileInCloud(file))
+			DownloadFile(file);
 
-		// We aren't ready yet but we will be soon.
+		// We aren't ready yet, but we will be soon if the cloud holds it.
 		return false;
 	}
 
@@ -288,6 +289,7 @@ public static class GPCloudStore
 	{
 		s_files.Clear ();
 		s_keys.Clear ();
+		s_filesToDownload.Clear ();
 	}
 
 	private static void DownloadFile(string file)
@@ -433,6 +435,7 @@ public static class GPCloudStore
 				// names.
 				string fileName = NameFromCloudKey(s_currentKey);
 				s_keys.Remove(fileName);
+				UpdateLUT();
 
 				Log("GPCloudStore: Removing key: " + s_currentKey + ":" + fileName);
 			}

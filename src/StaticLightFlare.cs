@@ -85,9 +85,9 @@ public class StaticLightFlare : MonoBehaviour
 					float _size = 8f;
 
 					Light _light = _lightFlareArray[_lightFlareIndex].GetComponent<Light>();
-					if (_light == null)
+					if (_light == null && _lightFlareArray[_lightFlareIndex].transform.parent != null)
 					{
-						// Expects a parent when the flare has no Light of its own.
+						// Falls back to the parent's Light when the flare has none of its own.
 						_light = _lightFlareArray[_lightFlareIndex].transform.parent.GetComponent<Light>();
 					}
 					if (_light != null)

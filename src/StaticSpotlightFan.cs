@@ -95,9 +95,9 @@ public class StaticSpotlightFan : MonoBehaviour
 						Vector3 _direction = Vector3.right;
 
 						Light _light = _lightFanArray[_lightFanIndex].GetComponent<Light>();
-						if (_light == null)
+						if (_light == null && _lightFanArray[_lightFanIndex].transform.parent != null)
 						{
-							// Expects a parent when the fan has no Light of its own.
+							// Falls back to the parent's Light when the fan has none of its own.
 							_light = _lightFanArray[_lightFanIndex].transform.parent.GetComponent<Light>();
 						}
 						if (_light != null)

@@ -143,6 +143,8 @@ public class CloudTests : HostTest
 		{
 			File.WriteAllText(CloudUtils.LocalFilePath(file), file);
 		}
+		CloudUtils.StartDownload("A.sav");
+		Host.Frame();
 
 		Assert.True(CloudUtils.CopyFileToCloud("A.sav"));
 		Assert.True(CloudUtils.CopyFileToCloud("B.sav"));
