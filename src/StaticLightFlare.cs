@@ -101,10 +101,10 @@ public class StaticLightFlare : MonoBehaviour
 					float _maxChannel = Mathf.Max(_colour.r, Mathf.Max(_colour.g, _colour.b));
 					// Moves each channel 40% toward the brightest; e.g. (1, 0.5, 0) becomes (1,
 					// 0.7, 0.4).
-					const float _shegForce = 0.6f;
-					_colour.r = _maxChannel - (_maxChannel - _colour.r) * _shegForce;
-					_colour.g = _maxChannel - (_maxChannel - _colour.g) * _shegForce;
-					_colour.b = _maxChannel - (_maxChannel - _colour.b) * _shegForce;
+					const float _saturationScale = 0.6f;
+					_colour.r = _maxChannel - (_maxChannel - _colour.r) * _saturationScale;
+					_colour.g = _maxChannel - (_maxChannel - _colour.g) * _saturationScale;
+					_colour.b = _maxChannel - (_maxChannel - _colour.b) * _saturationScale;
 
 					// Alpha carries size for the shader, e.g. size 16 gives 0.5.
 					_colour.a = _size / 32f;

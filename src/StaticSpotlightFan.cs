@@ -33,12 +33,12 @@ public class StaticSpotlightFan : MonoBehaviour
 		// builds it once.
 		StaticSpotlightFan[] _lightFanArray = FindObjectsOfType(typeof(StaticSpotlightFan)) as StaticSpotlightFan[];
 
-		int _numEnabledLightFlares = 0;
+		int _numEnabledLightFans = 0;
 		foreach (StaticSpotlightFan _lightFan in _lightFanArray)
 		{
 			if (_lightFan.enabled)
 			{
-				_numEnabledLightFlares++;
+				_numEnabledLightFans++;
 				if (_lightFan.m_init == false)
 				{
 					_allInit = false;
@@ -47,7 +47,7 @@ public class StaticSpotlightFan : MonoBehaviour
 			}
 		}
 
-		if (_allInit && (_numEnabledLightFlares > 0))
+		if (_allInit && (_numEnabledLightFans > 0))
 		{
 			//===
 
@@ -71,8 +71,8 @@ public class StaticSpotlightFan : MonoBehaviour
 			// Each fan has one centre vertex plus 8 rim vertices, giving 7 triangles.
 			const int _fanRes = 8;
 
-			int _numMeshVertices = _numEnabledLightFlares * (_fanRes + 1);
-			int _numMeshIndices = _numEnabledLightFlares * ((_fanRes - 1) * 3);
+			int _numMeshVertices = _numEnabledLightFans * (_fanRes + 1);
+			int _numMeshIndices = _numEnabledLightFans * ((_fanRes - 1) * 3);
 
 			Vector3[] _vertices = new Vector3[_numMeshVertices];
 			Color[] _colours = new Color[_numMeshVertices];
@@ -117,10 +117,10 @@ public class StaticSpotlightFan : MonoBehaviour
 
 						float _maxChannel = Mathf.Max(_colour.r, Mathf.Max(_colour.g, _colour.b));
 						// Moves each channel 40% toward the brightest channel.
-						const float _shegForce = 0.6f;
-						_colour.r = _maxChannel - (_maxChannel - _colour.r) * _shegForce;
-						_colour.g = _maxChannel - (_maxChannel - _colour.g) * _shegForce;
-						_colour.b = _maxChannel - (_maxChannel - _colour.b) * _shegForce;
+						const float _saturationScale = 0.6f;
+						_colour.r = _maxChannel - (_maxChannel - _colour.r) * _saturationScale;
+						_colour.g = _maxChannel - (_maxChannel - _colour.g) * _saturationScale;
+						_colour.b = _maxChannel - (_maxChannel - _colour.b) * _saturationScale;
 
 						// The tangent carries the beam direction to the shader.
 						Vector4 _tangent = new Vector4(_direction.x, _direction.y, _direction.z, -1f);
@@ -153,7 +153,7 @@ public class StaticSpotlightFan : MonoBehaviour
 						{
 							// Fan coordinate runs 0 to 1 across the rim, spreading angles from
 							// -angle/2 to +angle/2.
-							float _fanCoord = (float)_fanIndex / (float)((_fanRes - 1));
+							float _fanCoord = (float)_fanIndex / (_fanRes - 1);
 							float _fanAngle = (_fanCoord - 0.5f) * _angle;
 
 							float _fanAngleRad = _fanAngle * Mathf.Deg2Rad;
@@ -201,7 +201,7 @@ public class StaticSpotlightFan : MonoBehaviour
 			int currentFirstVertexIndex = 0;
 			int currentIndex = 0;
 
-			for (int _meshInstanceIndex = 0; _meshInstanceIndex < _numEnabledLightFlares; _meshInstanceIndex++)
+			for (int _meshInstanceIndex = 0; _meshInstanceIndex < _numEnabledLightFans; _meshInstanceIndex++)
 			{
 				for (int _fanIndex = 0; _fanIndex < _fanRes - 1; _fanIndex++)
 				{
