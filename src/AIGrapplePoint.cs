@@ -131,7 +131,7 @@ public class AIGrapplePoint : MonoBehaviour
 			float totalCurve = 0.0f;
 			for( int i=1; i<5; ++i )
 			{
-				float t = (float)i / 5.0f;
+				float t = i / 5.0f;
 
 				float curT = startT + (t * DT);
 				totalCurve += trackSpline.CurveAtT( curT );
@@ -193,26 +193,22 @@ public class AIGrapplePoint : MonoBehaviour
 
 	public Data GetData(AIDifficulty _difficulty)
 	{
-		int diff = (int)_difficulty;
-		return m_perDifficultyData[diff];
+		return m_perDifficultyData[(int)_difficulty];
 	}
 
 	public void SetData(AIDifficulty _difficulty, Data _data)
 	{
-		int diff = (int)_difficulty;
-		m_perDifficultyData[diff] = _data;
+		m_perDifficultyData[(int)_difficulty] = _data;
 	}
 
 	public Data GetReversedData(AIDifficulty _difficulty)
 	{
-		int diff = (int)_difficulty;
-		return m_perDifficultyDataReversed[diff];
+		return m_perDifficultyDataReversed[(int)_difficulty];
 	}
 
 	public void SetReversedData(AIDifficulty _difficulty, Data _data)
 	{
-		int diff = (int)_difficulty;
-		m_perDifficultyDataReversed[diff] = _data;
+		m_perDifficultyDataReversed[(int)_difficulty] = _data;
 	}
 
 	public GrapplePoint TargetGrapplePoint

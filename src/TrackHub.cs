@@ -44,7 +44,7 @@ public class TrackHub : IndexedMonoBehaviour<TrackHub>
 		public Vector3 Normal { get { return isIncoming ? -ConnectorNormal : ConnectorNormal; } }	// Direction from right to left
 
 		/// <summary>
-		/// Orders sectors counter to nothing but the raw angle. Equal angles compare as 0, so their
+		/// Orders sectors by the raw angle alone. Equal angles compare as 0, so their
 		/// relative order after sorting is not fixed.
 		/// </summary>
 		public static int CompareByAngle(Sector lhs, Sector rhs)
@@ -416,7 +416,7 @@ public class TrackHub : IndexedMonoBehaviour<TrackHub>
 		out Vector2 o_minXZ,
 		out Vector2 o_maxXZ)
 	{
-		int numVertices = 22;
+		int numVertices = 2 * (TrackUtils.C_subdivisionsWidth + 1);
 		
 		TrackNode node = sector.Node;
 
@@ -1155,7 +1155,8 @@ public class TrackHub : IndexedMonoBehaviour<TrackHub>
 			// Calculate the minimum distance to the middle of each sector
 			float theta = Mathf.DeltaAngle(angle, divisionAngle) * Mathf.Deg2Rad;
 			// This is how far out the connector must sit so the road edge clears the division
-			// line. Continuing the example: 10 / tan(45) = 10. Equal angles would make tan 0 here.
+			// line. For example, size 10 and a theta of 45 degrees give 10 / tan(45) = 10. Equal
+			// angles would make tan 0 here.
 			float dist = size / Mathf.Tan(theta);
 			sectors[i].connectorDistance = Mathf.Max(dist, sectors[i].connectorDistance);
 			// For the same example, sqrt(10*10 + 10*10) = 14.14. The bevel is subtracted again
