@@ -113,8 +113,7 @@ public static class GPCloudStore
 
 	public static string documentsDirectory()
 	{
-		string path = Path.Combine(Application.persistentDataPath, "CloudFiles/");
-		return path;
+		return Path.Combine(Application.persistentDataPath, "CloudFiles/");
 	}
 
 	public static bool isFileInCloud(string file)
@@ -263,7 +262,7 @@ public static class GPCloudStore
 
 	private static string GetString(byte[] _bytes)
 	{
-		System.Int64 strIdx = (long)(1.3333334f * _bytes.Length);	// 4/3
+		long strIdx = (long)(4f / 3f * _bytes.Length);
 		
 		// Rounding...
 		if ((strIdx % 4) != 0)
@@ -386,9 +385,7 @@ public static class GPCloudStore
 
 	private static string LUTToJSON()
 	{
-		Hashtable tmpHash = new Hashtable(s_keys);
-		string json = MiniJsonExtensions.toJson(tmpHash);
-	   	return json;
+		return MiniJsonExtensions.toJson(new Hashtable(s_keys));
 	}
 
 	private static void UpdateLUT()
